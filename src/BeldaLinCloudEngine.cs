@@ -81,11 +81,11 @@ namespace VelvoTia.Engine
         {
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 httpClient.DefaultRequestHeaders.Add("apikey", apikey);
                 httpClient.DefaultRequestHeaders.Add("User-Agent", "X-Sec Malware Scanner");
                 var content = new StringContent(postString, Encoding.UTF8, "application/json");
-                HttpResponseMessage response = await httpClient.PostAsync(uri, content);
+                using HttpResponseMessage response = await httpClient.PostAsync(uri, content);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     return response.Content.ReadAsStringAsync().Result;

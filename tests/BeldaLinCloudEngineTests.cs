@@ -1,4 +1,6 @@
+using System;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using VelvoTia.Engine;
@@ -47,6 +49,8 @@ namespace VelvoTia.Tests
             Assert.Equal(TargetVerdict.Malicious, result.TargetVerdict);
             Assert.Equal("Trojan.Test.Cloud", result.ThreatName);
             Assert.Equal("cloud", result.SubEngineName);
+            // A finished query leaves no connection open.
+            Assert.DoesNotContain(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(), c => c.RemoteEndPoint.Port == new Uri(uri).Port && c.State == TcpState.Established);
         }
 
         [Fact]
