@@ -60,8 +60,8 @@ namespace VelvoTia.Engine
             if (!Enum.IsDefined(typeof(SupportedFileType), fileFormat))
                 return scanResult;
             var result = new System.Text.StringBuilder(64);
-            int s = await BeldaLinNativeInterop.ScanFile(target, fileFormat, config.BeldaLinAntivirusEngineConfig.HeurEngineLevel, result);
-            if (s != (int)BeldaLinEngineStatusCode.SCAN_FINISHED)
+            int status = await BeldaLinNativeInterop.ScanFile(target, fileFormat, config.BeldaLinAntivirusEngineConfig.HeurEngineLevel, result);
+            if (status != (int)BeldaLinEngineStatusCode.SCAN_FINISHED)
                 return scanResult;
             var resultString = result.ToString().Trim();
             (scanResult.SubEngineName, scanResult.ThreatName, scanResult.TargetVerdict) = resultString switch
