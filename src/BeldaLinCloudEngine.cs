@@ -151,11 +151,11 @@ namespace VelvoTia.Engine
             StringBuilder sbCertNameMD5 = new StringBuilder(33);
             var hasCert = await BeldaLinNativeInterop.GetFileCertNameMD5(target, sbCertNameMD5);
             req.certnamemd5 = hasCert != 0 ? sbCertNameMD5.ToString() : "00000000000000000000000000000000";
-            var s = JsonConvert.SerializeObject(req);
-            var resp_s = await QueryCloud(config.BeldaLinCloudEngineConfig.Uri, s, config.BeldaLinCloudEngineConfig.ApiKey);
+            var requestJson = JsonConvert.SerializeObject(req);
+            var responseJson = await QueryCloud(config.BeldaLinCloudEngineConfig.Uri, requestJson, config.BeldaLinCloudEngineConfig.ApiKey);
             try
             {
-                var resp = JsonConvert.DeserializeObject<CloudResponse>(resp_s);
+                var resp = JsonConvert.DeserializeObject<CloudResponse>(responseJson);
                 if (resp == null || resp.status != 0)
                     return scanResult;
                 if (resp.msg == "White")
