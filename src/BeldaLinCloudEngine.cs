@@ -77,7 +77,7 @@ namespace VelvoTia.Engine
             FMT_VBE_JSE = 0x2015
         }
 
-        private async Task<String> QueryCloud(string uri, string postString, string apikey)
+        private async Task<string> QueryCloud(string uri, string postString, string apikey)
         {
             try
             {
